@@ -359,9 +359,8 @@ namespace CommonHMI.Framework.Plugin
                     namespaceStr += ".";
                 }
                 // The split drops the last dot-separated segment, so "A.B.Form1" yields "A.B"; a
-                // class name with no dot leaves this string empty and Substring(0, -1) throws
-                // before the assembly is loaded. The result is never used afterwards.
-                namespaceStr = namespaceStr.Substring(0, namespaceStr.Length - 1);
+                // class name with no dot leaves this string empty. The result is never used afterwards.
+                namespaceStr = namespaceStr.Substring(0, Math.Max(0, namespaceStr.Length - 1));
                 Assembly ass = Assembly.LoadFrom(filePath);
                 // GetType returns null when the full name is not found in the assembly, and the
                 // GetMethod call below then fails with a NullReferenceException that the catch

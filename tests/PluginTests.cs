@@ -9,6 +9,13 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+/// <summary>
+/// A plug-in whose class name has no namespace.
+/// </summary>
+public class NoNamespaceForm : Form
+{
+}
+
 namespace Tests
 {
     /// <summary>
@@ -62,6 +69,7 @@ namespace Tests
             Assert.Same(form, Assert.Single(panel.Controls.Cast<Control>()));
             Assert.Equal(DockStyle.Fill, form.Dock);
             Assert.False(form.TopLevel);
+            Assert.IsType<NoNamespaceForm>(Load("NoNamespaceForm", new Panel()).PluginHandle);
         }
 
         [Fact]
