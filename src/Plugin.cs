@@ -278,8 +278,7 @@ namespace CommonHMI.Framework.Plugin
                 {
                     // The plug-in method must return List<string>, or the cast throws; null is
                     // returned both when the method is absent and when it returns null.
-                    List<string> AlarmInf = (List<string>)this.currentAlarmTextMethod.Invoke(pluginHandle, null);
-                    return AlarmInf;
+                    return (List<string>)this.currentAlarmTextMethod.Invoke(pluginHandle, null);
                 }
                 else
                     return null;
@@ -377,8 +376,7 @@ namespace CommonHMI.Framework.Plugin
                 this.form_Load = formType.GetMethod("Form_Load");
                 // The type needs a public parameterless constructor, and the cast below throws
                 // unless it derives from Form, which every later cast of pluginHandle relies on.
-                object obj = Activator.CreateInstance(formType);
-                this.pluginHandle = (Form)obj;
+                this.pluginHandle = (Form)Activator.CreateInstance(formType);
             }
             catch (Exception ex)
             {
