@@ -349,22 +349,22 @@ namespace CommonHMI.Framework.Plugin
         {
             try
             {
-                string[] assemblyArray = className.Split('.');
+                string[] classNameParts = className.Split('.');
                 //获取命名空间串
                 string namespaceStr = string.Empty;
-                for (int i = 0; i < assemblyArray.Length - 1; i++)
+                for (int i = 0; i < classNameParts.Length - 1; i++)
                 {
-                    namespaceStr += assemblyArray[i];
+                    namespaceStr += classNameParts[i];
                     namespaceStr += ".";
                 }
                 // The split drops the last dot-separated segment, so "A.B.Form1" yields "A.B"; a
                 // class name with no dot leaves this string empty. The result is never used afterwards.
                 namespaceStr = namespaceStr.Substring(0, Math.Max(0, namespaceStr.Length - 1));
-                Assembly ass = Assembly.LoadFrom(filePath);
+                Assembly assembly = Assembly.LoadFrom(filePath);
                 // GetType returns null when the full name is not found in the assembly, and the
                 // GetMethod call below then fails with a NullReferenceException that the catch
                 // rewraps.
-                Type formType = ass.GetType(className);
+                Type formType = assembly.GetType(className);
                 // Each lookup is by public name only; a missing method leaves its field null and
                 // the matching host call silently does nothing, while an overloaded name throws
                 // AmbiguousMatchException.
