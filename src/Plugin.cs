@@ -424,12 +424,12 @@ namespace CommonHMI.Framework.Plugin
                         if (this.setlanguageMethod != null)
                         {
                             this.setlanguageMethod.Invoke(this.pluginHandle, null);
-                         }
+                        }
                         break;
                     case "LV":
                         break;
-                  }
-             }
+                }
+            }
             catch (Exception ex)
             {
                 throw new Exception("设置语言失败："+ex.Message + ex.InnerException?.Message);
